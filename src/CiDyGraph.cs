@@ -3028,8 +3028,8 @@ using System;
                                 longestDist = currentDist;
                                 longestEdge = new List<CiDyNode>(currentRoadEdge);
                                 longestEdge[0].edgeLength = Mathf.Round(currentDist * 100f) / 100f;
-                                currentDist = 0f;
                             }
+                            currentDist = 0f;
 
                             currentRoadEdge.Clear();
                             // A run that would start at the last node is not opened.
@@ -3048,8 +3048,8 @@ using System;
                             longestDist = currentDist;
                             longestEdge = new List<CiDyNode>(currentRoadEdge);
                             longestEdge[0].edgeLength = Mathf.Round(currentDist * 100f) / 100f;
-                            currentDist = 0f;
                         }
+                        currentDist = 0f;
                         // End the currentRoadEdge path
                         currentRoadEdge.Clear();
                     }
@@ -3094,8 +3094,8 @@ using System;
                                 longestDist = currentDist;
                                 longestEdge = new List<CiDyNode>(currentRoadEdge);
                                 longestEdge[0].edgeLength = Mathf.Round(currentDist * 100f) / 100f;
-                                currentDist = 0f;
                             }
+                            currentDist = 0f;
 
                             currentRoadEdge.Clear();
                             if (i != region.Count - 1)   // Just ignore the edge if we end the region there
@@ -3113,8 +3113,8 @@ using System;
                             longestDist = currentDist;
                             longestEdge = new List<CiDyNode>(currentRoadEdge);
                             longestEdge[0].edgeLength = Mathf.Round(currentDist * 100f) / 100f;
-                            currentDist = 0f;
                         }
+                        currentDist = 0f;
                         // End the currentRoadEdge path
                         currentRoadEdge.Clear();
                     }
