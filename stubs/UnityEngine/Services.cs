@@ -33,15 +33,13 @@ namespace UnityEngine
 
         public static int NameToLayer(string layerName)
         {
-            lock (layers)
+            if (!layers.TryGetValue(layerName, out int layer))
             {
-                if (!layers.TryGetValue(layerName, out int layer))
-                {
-                    layer = layers.Count + 3;
-                    layers[layerName] = layer;
-                }
-                return layer;
+                // The first user layer is 8
+                layer = layers.Count + 3;
+                layers[layerName] = layer;
             }
+            return layer;
         }
     }
 

@@ -72,6 +72,16 @@ public class CellTests
     }
 
     [Fact]
+    public void ABlockThatFitsOneLotStaysOneLot()
+    {
+        CiDyGraph graph = City.NewGraph();
+        List<CiDyNode> block = Block(graph);
+        block.ForEach(x => x.position *= 25f / 82f);
+
+        Assert.Single(graph.SubdivideLots(block, 30f, 30f));
+    }
+
+    [Fact]
     public void SubdivideLots2CutsABlockIntoLotsOnTheRoad()
     {
         CiDyGraph graph = City.NewGraph();
