@@ -79,7 +79,7 @@ internal static class City
 
     public static Vector3[] RoadVertices(CiDyGraph graph, string name) => Vertices(graph.roads.Find(x => x.name == name));
 
-    // Twice the signed area on x and z: positive counter-clockwise
+    // The signed area on x and z: positive counter-clockwise
     public static float Area(List<Vector3> poly)
     {
         float area = 0f;
