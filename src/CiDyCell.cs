@@ -82,9 +82,9 @@ using System.Linq;
                 int nxt = (j + 1) % count;
                 Vector3 startFoot = inner[j] - inward[j] * sideWalkWidth;
                 Vector3 endFoot = inner[nxt] - inward[j] * sideWalkWidth;
-                sideWalkHolders[j] = NewWalk("SideWalk" + j, holder.transform, new Vector3[] { startFoot - center, inner[j] - center, endFoot - center, inner[nxt] - center }, new int[] { 0, 2, 1, 1, 2, 3 });
+                sideWalkHolders[j] = NewWalk("SideWalk" + j, holder.transform, new Vector3[] { startFoot - center, inner[j] - center, endFoot - center, inner[nxt] - center });
                 Vector3 nextFoot = inner[nxt] - inward[nxt] * sideWalkWidth;
-                NewWalk("CornerWalk" + j, sideWalkHolders[j].transform, new Vector3[] { outer[nxt] - center, endFoot - center, inner[nxt] - center, nextFoot - center }, new int[] { 0, 1, 2, 0, 2, 3 });
+                NewWalk("CornerWalk" + j, sideWalkHolders[j].transform, new Vector3[] { outer[nxt] - center, endFoot - center, inner[nxt] - center, nextFoot - center });
             }
             BuildLots(inner);
         }
@@ -141,14 +141,13 @@ using System.Linq;
         }
 
         // A walk object under the parent with a mesh, vertices relative to the cell
-        private GameObject NewWalk(string walkName, Transform parent, Vector3[] vertices, int[] triangles)
+        private GameObject NewWalk(string walkName, Transform parent, Vector3[] vertices)
         {
             GameObject walk = new GameObject(walkName);
             walk.transform.parent = parent;
             walk.transform.position = transform.position;
             Mesh mesh = new Mesh();
             mesh.vertices = vertices;
-            mesh.triangles = triangles;
             walk.AddComponent<MeshFilter>().sharedMesh = mesh;
             return walk;
         }

@@ -94,15 +94,8 @@ using System.Linq;
                 vertices.Add((dirs[i] + right) * half);
                 vertices.Add((dirs[i] - right) * half);
             }
-            // A fan of triangles from the first corner
-            List<int> triangles = new List<int>();
-            for (int i = 1; i < vertices.Count - 1; i++)
-            {
-                triangles.AddRange(new int[] { 0, i, i + 1 });
-            }
             Mesh mesh = new Mesh();
             mesh.vertices = vertices.ToArray();
-            mesh.triangles = triangles.ToArray();
             mFilter.sharedMesh = mesh;
         }
 

@@ -69,7 +69,6 @@ using System.Collections.Generic;
         private void BuildMesh(List<Vector3> roadPoints)
         {
             Vector3[] vertices = new Vector3[roadPoints.Count * 2];
-            List<int> triangles = new List<int>();
             for (int i = 0; i < roadPoints.Count; i++)
             {
                 Vector3 fwd = roadPoints[System.Math.Min(i + 1, roadPoints.Count - 1)] - roadPoints[System.Math.Max(i - 1, 0)];
@@ -77,15 +76,9 @@ using System.Collections.Generic;
                 Vector3 right = Vector3.Cross(Vector3.up, fwd).normalized * (width / 2f);
                 vertices[i * 2] = roadPoints[i] - right;
                 vertices[i * 2 + 1] = roadPoints[i] + right;
-                if (i > 0)
-                {
-                    int v = (i - 1) * 2;
-                    triangles.AddRange(new int[] { v, v + 2, v + 1, v + 1, v + 2, v + 3 });
-                }
             }
             Mesh mesh = new Mesh();
             mesh.vertices = vertices;
-            mesh.triangles = triangles.ToArray();
             mFilter.sharedMesh = mesh;
         }
 

@@ -26,12 +26,10 @@ namespace UnityEngine
         public override bool Equals(object other) => ReferenceEquals(this, other);
         public override int GetHashCode() => base.GetHashCode();
 
-        // A copy of the object with its name, tag and layer, at the given position.
+        // A copy of the (blank) object at the given position.
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
         {
             GameObject copy = new GameObject(original.name + "(Clone)");
-            copy.tag = original.tag;
-            copy.layer = original.layer;
             copy.transform.position = position;
             return copy;
         }

@@ -139,8 +139,6 @@ namespace UnityEngine
             get => (Vector3[])vertexArray.Clone();
             set => vertexArray = (Vector3[])value.Clone();
         }
-
-        public int[] triangles = new int[0];
     }
 
     public class MeshFilter : Component
