@@ -1469,7 +1469,10 @@ using System;
                     for (int i = 0; i < masterGraph.Count; i++)
                     {
                         Mesh nodeMesh = masterGraph[i].mFilter.sharedMesh;
-                        BlendMesh(nodeMesh, masterGraph[i].position, radius, zBuffer, edgeOffset, smoothBorder, true);
+                        if (nodeMesh.vertices.Length > 0)
+                        {
+                            BlendMesh(nodeMesh, masterGraph[i].position, radius, zBuffer, edgeOffset, smoothBorder, true);
+                        }
                         curProblems--;
                         blendProgress = Mathf.InverseLerp(totalProblems, 0f, curProblems);
                         designer.blendProgress = Mathf.Round(blendProgress * 100f);

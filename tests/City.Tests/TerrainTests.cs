@@ -36,6 +36,22 @@ public class TerrainTests
     }
 
     [Fact]
+    public void ANodeWithNoRoadYetIsCountedButNotBlended()
+    {
+        CiDyGraph graph = City.Blocks(3, 2);
+        CiDyDesigner designer = new GameObject("Designer").AddComponent<CiDyDesigner>();
+        graph.GrabDesigner(designer);
+        RunToEnd(graph.BlendTerrain());
+        float[,] withoutIt = Heights(graph);
+        City.Node(graph, 450f, 450f);
+
+        RunToEnd(graph.BlendTerrain());
+
+        Assert.Equal(100f, designer.blendProgress);
+        Assert.Equal(withoutIt, Heights(graph));
+    }
+
+    [Fact]
     public void BlendingTwiceOrStepByStepGivesTheSameTerrainAsOneBlend()
     {
         CiDyGraph graph = City.NewGraph(slope: 10f);
