@@ -1267,8 +1267,8 @@ using System;
                 Debug.Log("Nodes are closer than roadWidth will Allow.");
                 return false;
             }
-            // Check the angle placement
-            if (nodeA.adjacentNodes.Count >= 1)
+            // Check the angle placement at either node that already has roads
+            if (nodeA.adjacentNodes.Count >= 1 || nodeB.adjacentNodes.Count >= 1)
             {
                 // Checked before EdgeIntersection and before AddEdge, so a rejected road leaves
                 // the graph unchanged.
@@ -2198,12 +2198,10 @@ using System;
                                 float tmpPercent = Mathf.InverseLerp((roadWidth / 2) + smoothBorder, 0f, distOffset);
 								saveposT = tmpPercent;
 							}
-							// Both heights are world y here. They are turned into the 0..1 terrain
-							// fraction before they are mixed and stored.
-							moveHeight /= terrainSize.y;
-							nextHeight /= terrainSize.y;
+							// Both heights are world y here. Their mix is turned into the 0..1
+							// terrain fraction as it is stored, so a kept height stays world y.
 							heightIdx++;
-							curHeights[j, k] = (saveposT * nextHeight) + ((1 - saveposT) * moveHeight);
+							curHeights[j, k] = ((saveposT * nextHeight) + ((1 - saveposT) * moveHeight)) / terrainSize.y;
                         }
                     }
                 }
@@ -2328,10 +2326,8 @@ using System;
                                 float tmpPercent = Mathf.InverseLerp((roadWidth / 2) + smoothBorder, 0f, distOffset);
 								saveposT = tmpPercent;
 							}
-							moveHeight /= terrainSize.y;
-							nextHeight /= terrainSize.y;
 							heightIdx++;
-							curHeights[j, k] = (saveposT * nextHeight) + ((1 - saveposT) * moveHeight);
+							curHeights[j, k] = ((saveposT * nextHeight) + ((1 - saveposT) * moveHeight)) / terrainSize.y;
                         }
                     }
                 }
@@ -2598,6 +2594,17 @@ using System;
                         dstPath.Add(dst);
                         srtOrDst = false;
                     }
+                }
+                // A sample that found no ground is not kept, and the sampling stops there
+                if (path[path.Count - 1] == new Vector3(-999, 999, -999))
+                {
+                    path.RemoveAt(path.Count - 1);
+                    break;
+                }
+                if (dstPath[dstPath.Count - 1] == new Vector3(-999, 999, -999))
+                {
+                    dstPath.RemoveAt(dstPath.Count - 1);
+                    break;
                 }
             }
             for (int i = dstPath.Count - 1; i >= 0; i--)

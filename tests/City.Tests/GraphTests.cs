@@ -93,8 +93,8 @@ public class GraphTests
         CiDyNode e = City.Node(graph, 200f, 200f);
         Assert.True(City.Road(graph, a, b));
 
-        // A duplicate, nodes 15 apart with roads 10 wide, an angle of about 4 degrees at a, a crossing
-        List<(CiDyNode, CiDyNode)> refused = new List<(CiDyNode, CiDyNode)> { (b, a), (b, c), (a, c), (d, e) };
+        // A duplicate, nodes 15 apart with roads 10 wide, an angle of about 4 degrees at a from either end, a crossing
+        List<(CiDyNode, CiDyNode)> refused = new List<(CiDyNode, CiDyNode)> { (b, a), (b, c), (a, c), (c, a), (d, e) };
         foreach ((CiDyNode from, CiDyNode to) in refused)
         {
             Assert.False(City.Road(graph, from, to));
