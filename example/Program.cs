@@ -25,7 +25,7 @@ terrain.terrainData.SetHeights(0, 0, relief);
 CiDyGraph graph = new GameObject("CiDyGraph").AddComponent<CiDyGraph>();
 CiDyDesigner designer = new GameObject("CiDyDesigner").AddComponent<CiDyDesigner>();
 graph.GrabDesigner(designer);
-Console.WriteLine("1. Started: holders " + graph.cellsHolder.name + ", " + graph.boundaryHolder.name + ", " + graph.secondaryRdHolder.name + ", " + graph.nodeHolder.name
+Console.WriteLine("Started: holders " + graph.cellsHolder.name + ", " + graph.boundaryHolder.name + ", " + graph.secondaryRdHolder.name + ", " + graph.nodeHolder.name
     + "; node prefab " + graph.nodePrefab.name + "; terrain " + (graph.terrain != null) + "; road mask " + (int)graph.roadMask);
 
 // The designer's click: a point on the terrain under (x, z)
@@ -46,11 +46,11 @@ for (int row = 0; row < 3; row++)
         {
             CiDyNode node = graph.NewMasterNode(point, 5f);
             grid.Add(node);
-            Console.WriteLine("2. Placed " + node.name + " at " + node.position + " under " + node.nodeObject.transform.parent.gameObject.name + ", tag " + node.graphicTransform.gameObject.tag);
+            Console.WriteLine("Placed " + node.name + " at " + node.position + " under " + node.nodeObject.transform.parent.gameObject.name + ", tag " + node.graphicTransform.gameObject.tag);
         }
     }
 }
-Console.WriteLine("2. A node 30 from V0 may be placed: " + graph.NodePlacement(OnTerrain(180f, 150f)));
+Console.WriteLine("A node 30 from V0 may be placed: " + graph.NodePlacement(OnTerrain(180f, 150f)));
 
 // Roads along the grid lines
 for (int i = 0; i < grid.Count; i++)
@@ -64,20 +64,20 @@ for (int i = 0; i < grid.Count; i++)
         graph.ConnectNodes(grid[i], grid[i + 3], 10f, 10, 2);
     }
 }
-Console.WriteLine("3. Connecting V0 and V1 again: " + graph.ConnectNodes(grid[0], grid[1], 10f, 10, 2) + " (a duplicate)");
+Console.WriteLine("Connecting V0 and V1 again: " + graph.ConnectNodes(grid[0], grid[1], 10f, 10, 2) + " (a duplicate)");
 // A dead end from V8 along knots to a new node
 graph.CreateRoadFromKnots(grid[8], new List<Vector3> { grid[8].position, OnTerrain(390f, 400f), OnTerrain(420f, 440f) }, 10f, 5f, 10, 2);
 foreach (GameObject road in graph.roads)
 {
-    Console.WriteLine("3. Road " + road.name + " under " + road.transform.parent.gameObject.name + ": " + road.GetComponent<MeshFilter>().sharedMesh.vertices.Length + " vertices, width " + road.GetComponent<CiDyRoad>().width);
+    Console.WriteLine("Road " + road.name + " under " + road.transform.parent.gameObject.name + ": " + road.GetComponent<MeshFilter>().sharedMesh.vertices.Length + " vertices, width " + road.GetComponent<CiDyRoad>().width);
 }
-Console.WriteLine("3. " + graph.masterGraph.Count + " nodes, " + graph.graphEdges.Count + " edges, " + graph.roads.Count + " roads");
+Console.WriteLine(graph.masterGraph.Count + " nodes, " + graph.graphEdges.Count + " edges, " + graph.roads.Count + " roads");
 
 // The city blocks
 List<List<CiDyNode>> cycles = graph.FindCycles();
 foreach (List<CiDyNode> cycle in cycles)
 {
-    Console.WriteLine("5. Block " + string.Join(" ", cycle.ConvertAll(x => x.name)));
+    Console.WriteLine("Block " + string.Join(" ", cycle.ConvertAll(x => x.name)));
 }
 graph.drawFilaments = true;
 graph.drawEdges = true;
@@ -88,7 +88,7 @@ graph.gameObject.SendMessage("LateUpdate");
 graph.UpdateCells(cycles);
 foreach (CiDyCell cell in graph.cells)
 {
-    Console.WriteLine("6. Cell at " + cell.transform.position + ": " + cell.sideWalkHolders.Length + " sidewalks, " + cell.cidyLots.Count + " lots, "
+    Console.WriteLine("Cell at " + cell.transform.position + ": " + cell.sideWalkHolders.Length + " sidewalks, " + cell.cidyLots.Count + " lots, "
         + cell.cidyLots.FindAll(x => !x.empty).Count + " with a building");
 }
 
@@ -100,35 +100,35 @@ Vector3 underLot = CiDyUtils.FindCentroid(graph.cells[0].cidyLots[0].lotPrint, t
 Vector3 farAway = new Vector3(40f, 0f, 480f);
 Vector3[] samples = { underRoad, underNode, underLot, farAway };
 string Heights() => string.Join(", ", Array.ConvertAll(samples, x => OnTerrain(x.x, x.z).y.ToString("F2")));
-Console.WriteLine("11. Heights under road " + graph.roads[0].name + ", node V4, a lot, far away: " + Heights());
+Console.WriteLine("Heights under road " + graph.roads[0].name + ", node V4, a lot, far away: " + Heights());
 System.Collections.IEnumerator blend = graph.BlendTerrain();
 List<float> progress = new List<float>();
 while (blend.MoveNext())
 {
     progress.Add(designer.blendProgress);
 }
-Console.WriteLine("11. Blend progress: " + string.Join(" ", progress));
-Console.WriteLine("11. Heights after the blend: " + Heights() + " (the road's surface there: " + firstRoad.GetComponent<MeshFilter>().sharedMesh.vertices[12].y.ToString("F2") + ")");
+Console.WriteLine("Blend progress: " + string.Join(" ", progress));
+Console.WriteLine("Heights after the blend: " + Heights() + " (the road's surface there: " + firstRoad.GetComponent<MeshFilter>().sharedMesh.vertices[12].y.ToString("F2") + ")");
 
 // A path over the terrain between two nodes, by each height sampling rule
 foreach (CiDyGraph.HeightSample rule in Enum.GetValues(typeof(CiDyGraph.HeightSample)))
 {
     graph.sampleType = rule;
     List<Vector3> path = graph.PlotPath(grid[0], grid[8]);
-    Console.WriteLine("12. Path V0 to V8 by " + rule + ": " + path.Count + " points, from " + path[0] + " to " + path[path.Count - 1]);
+    Console.WriteLine("Path V0 to V8 by " + rule + ": " + path.Count + " points, from " + path[0] + " to " + path[path.Count - 1]);
 }
 
 // Edit the graph: move the centre node, once too close to V1 and once a little, then remove a road
 CiDyNode centre = grid[4];
-Console.WriteLine("8. Moving V4 next to V1: " + graph.MovedNode(ref centre, OnTerrain(250f, 180f)) + ", V4 stays at " + centre.position);
+Console.WriteLine("Moving V4 next to V1: " + graph.MovedNode(ref centre, OnTerrain(250f, 180f)) + ", V4 stays at " + centre.position);
 string RoadEnds(string roadName)
 {
     Vector3[] vertices = graph.roads.Find(x => x.name == roadName).GetComponent<MeshFilter>().sharedMesh.vertices;
     return (vertices[0] + vertices[1]) / 2f + " to " + (vertices[vertices.Length - 2] + vertices[vertices.Length - 1]) / 2f;
 }
-Console.WriteLine("8. Road V1V4 runs from " + RoadEnds("V1V4"));
-Console.WriteLine("8. Moving V4 by (10, 15): " + graph.MovedNode(ref centre, OnTerrain(260f, 265f)) + ", V4 now at " + centre.position + ", its object at " + centre.nodeObject.transform.position);
-Console.WriteLine("8. Road V1V4 now runs from " + RoadEnds("V1V4"));
-Console.WriteLine("8. The cells on V4 now sit at " + string.Join(", ", graph.cells.ConvertAll(x => x.transform.position)));
+Console.WriteLine("Road V1V4 runs from " + RoadEnds("V1V4"));
+Console.WriteLine("Moving V4 by (10, 15): " + graph.MovedNode(ref centre, OnTerrain(260f, 265f)) + ", V4 now at " + centre.position + ", its object at " + centre.nodeObject.transform.position);
+Console.WriteLine("Road V1V4 now runs from " + RoadEnds("V1V4"));
+Console.WriteLine("The cells on V4 now sit at " + string.Join(", ", graph.cells.ConvertAll(x => x.transform.position)));
 graph.DestroyRoad("V7V8");
-Console.WriteLine("9. Removed road V7V8: " + graph.roads.Count + " roads, " + graph.graphEdges.Count + " edges, V7 joins " + string.Join(" ", grid[7].adjacentNodes.ConvertAll(x => x.name)));
+Console.WriteLine("Removed road V7V8: " + graph.roads.Count + " roads, " + graph.graphEdges.Count + " edges, V7 joins " + string.Join(" ", grid[7].adjacentNodes.ConvertAll(x => x.name)));

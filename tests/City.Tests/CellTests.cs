@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 6 and 7, and the cell half of job 10: cells on the blocks, their sidewalks, lots and buildings
+// Cells on the blocks, their sidewalks, lots and buildings
 public class CellTests
 {
     private static bool Inside(List<Vector3> poly, Vector3 point) => CiDyUtils.PointInsidePolygon(poly, point);

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 5: the city blocks, as minimal cycles and filaments of the road graph
+// The city blocks, as minimal cycles and filaments of the road graph
 public class CycleTests
 {
     private static List<string> Names(List<CiDyNode> nodes) => nodes.ConvertAll(x => x.name);

@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 8, 9, 10 and 14: moving and removing, the node graphics, the debug drawing
+// Moving and removing, the node graphics, the debug drawing
 public class EditTests
 {
     // What a user sees of the graph: node positions and links, roads and their meshes, cells

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Jobs 1 to 4 and 13: starting the graph, placing nodes, connecting them, roads from knots, geometry
+// Starting the graph, placing nodes, connecting them, roads from knots, geometry
 public class GraphTests
 {
     [Fact]

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 11 and 12: blending the terrain to the city, and laying paths on it
+// Blending the terrain to the city, and laying paths on it
 public class TerrainTests
 {
     private static float[,] Heights(CiDyGraph graph) => graph.terrain.terrainData.GetHeights(0, 0, 257, 257);
