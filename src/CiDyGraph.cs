@@ -1195,7 +1195,7 @@ using System;
             // The node GameObject is named "V" plus nodeCount, and the node takes the same name.
             // Names identify nodes and edges throughout the graph, so nodeCount is incremented
             // only after the name is taken.
-            GameObject worldRepresentation = Instantiate((GameObject)nodePrefab, position, Quaternion.identity);
+            GameObject worldRepresentation = Instantiate(nodePrefab, position, Quaternion.identity);
             worldRepresentation.name = "V" + nodeCount;
 
             CiDyNode newMNode = ScriptableObject.CreateInstance<CiDyNode>();
@@ -2865,7 +2865,7 @@ using System;
             while (allRegions.Count > 0)
             {
                 currentRegion = allRegions[0];
-                List<CiDyNode> longestEdge = GetLongestRoad(currentRegion); ;
+                List<CiDyNode> longestEdge = GetLongestRoad(currentRegion);
 
                 if (longestEdge.Count > 0)
                 {
@@ -2955,7 +2955,7 @@ using System;
             while (allRegions.Count > 0)
             {
                 currentRegion = allRegions[0];
-                List<CiDyNode> longestEdge = GetLongestRoad(currentRegion); ;
+                List<CiDyNode> longestEdge = GetLongestRoad(currentRegion);
 
                 if (longestEdge.Count > 0)
                 {
@@ -4001,7 +4001,6 @@ using System;
                         break;
                 }
             }
-            return;
         }
 
         #endregion
