@@ -553,8 +553,8 @@ using System;
             // product with the right-hand perpendicular decides the side, so the smallest value is
             // the sharpest turn to one side. For example, a neighbour at 90 degrees on the
             // negative side becomes 270.
-            Vector3 srd = (fwdNode.position - srcNode.position);
-            Vector3 perp = Vector3.Cross(Vector3.up, srd);
+            Vector3 fwdDir = (fwdNode.position - srcNode.position);
+            Vector3 perp = Vector3.Cross(Vector3.up, fwdDir);
             // A node with a single neighbour has nowhere to go but back, so no turn is returned.
             if (fwdNode.adjacentNodes.Count != 1)
             {
@@ -564,7 +564,7 @@ using System;
                     if (tmpNode.name != srcNode.name)
                     {
                         Vector3 dir = (tmpNode.position - fwdNode.position);
-                        float tmpAngle = Vector3.Angle(dir, srd);
+                        float tmpAngle = Vector3.Angle(dir, fwdDir);
                         float signAngle = Mathf.Sign(Vector3.Dot(dir, perp));
                         float tmpAngleDir = tmpAngle;
                         if (signAngle < 0)
@@ -591,8 +591,8 @@ using System;
 
         private bool GetCycleEdges(CiDyNode srcNode, CiDyNode fwdNode, ref CiDyNode clockWise, ref CiDyNode counterWise)
         {
-            Vector3 srd = fwdNode.position - srcNode.position;
-            Vector3 perp = Vector3.Cross(Vector3.up, srd);
+            Vector3 fwdDir = fwdNode.position - srcNode.position;
+            Vector3 perp = Vector3.Cross(Vector3.up, fwdDir);
             List<CiDyNode> allAngles = new List<CiDyNode>();
             for (int i = 0; i < srcNode.adjacentNodes.Count; i++)
             {
@@ -602,7 +602,7 @@ using System;
                     continue;
                 }
                 Vector3 dir = (tmpNode.position - srcNode.position).normalized;
-                float tmpAngle = Vector3.Angle(dir, srd);
+                float tmpAngle = Vector3.Angle(dir, fwdDir);
                 float signAngle = Mathf.Sign(Vector3.Dot(dir, perp));
                 float tmpAngleDir = tmpAngle;
                 if (signAngle < 0)
@@ -652,8 +652,8 @@ using System;
             CiDyNode clockWiseMostNode = null;
             float clockWiseMostAngle = Mathf.Infinity;
             int clockWiseMostIdx = -1;
-            Vector3 srd = (fwdNode.position - srcNode.position);
-            Vector3 perp = Vector3.Cross(Vector3.up, srd);
+            Vector3 fwdDir = (fwdNode.position - srcNode.position);
+            Vector3 perp = Vector3.Cross(Vector3.up, fwdDir);
             for (int i = 0; i < srcNode.adjacentNodes.Count; i++)
             {
                 CiDyNode tmpNode = srcNode.adjacentNodes[i];
@@ -662,7 +662,7 @@ using System;
                     continue;
                 }
                 Vector3 dir = (tmpNode.position - srcNode.position).normalized;
-                float tmpAngle = Vector3.Angle(dir, srd);
+                float tmpAngle = Vector3.Angle(dir, fwdDir);
                 float signAngle = Mathf.Sign(Vector3.Dot(dir, perp));
                 float tmpAngleDir = tmpAngle;
                 if (signAngle < 0)
@@ -695,9 +695,9 @@ using System;
             CiDyNode counterClockWiseNode = null;
             float counterClockWiseAngle = 0f;
             int counterClockWiseIdx = -1;
-            Vector3 srd = (fwdNode.position - srcNode.position);
+            Vector3 fwdDir = (fwdNode.position - srcNode.position);
 
-            Vector3 perp = Vector3.Cross(Vector3.up, srd);
+            Vector3 perp = Vector3.Cross(Vector3.up, fwdDir);
             if (srcNode.adjacentNodes.Count != 1)
             {
                 for (int i = 0; i < srcNode.adjacentNodes.Count; i++)
@@ -706,7 +706,7 @@ using System;
                     if (tmpNode.name != fwdNode.name)
                     {
                         Vector3 dir = (tmpNode.position - srcNode.position);
-                        float tmpAngle = Vector3.Angle(dir, srd);
+                        float tmpAngle = Vector3.Angle(dir, fwdDir);
                         float signAngle = Mathf.Sign(Vector3.Dot(dir, perp));
                         float tmpAngleDir = tmpAngle;
                         if (signAngle < 0)
@@ -2090,8 +2090,8 @@ using System;
                 // centerline segment used for the distances below.
                 Vector3 p1 = (blendVertices[i] + blendVertices[i + 1]) / 2;
                 Vector3 p2 = (blendVertices[i + 2] + blendVertices[i + 3]) / 2;
-                Vector3 srd = (p2 - p1).normalized;
-                Vector3 n = Vector3.Cross(srd, Vector3.up).normalized;
+                Vector3 fwdDir = (p2 - p1).normalized;
+                Vector3 n = Vector3.Cross(fwdDir, Vector3.up).normalized;
 
                 Vector3 savedPos = Vector3.zero;
                 float saveposT = 1f;
@@ -2126,9 +2126,9 @@ using System;
                         testPoints[heightIdx] = new Vector3(coordX, coordY, coordZ);
                         Vector3 checkPoint = new Vector3(coordX, 0, coordZ);
 
-                        Vector3 p1Proof = new Vector3(p1.x, 0, p1.z);
-                        Vector3 p2Proof = new Vector3(p2.x, 0, p2.z);
-                        float dist = CiDyUtils.DistanceToLine(checkPoint, p1Proof, p2Proof, ref t, ref saveDist);
+                        Vector3 p1Flat = new Vector3(p1.x, 0, p1.z);
+                        Vector3 p2Flat = new Vector3(p2.x, 0, p2.z);
+                        float dist = CiDyUtils.DistanceToLine(checkPoint, p1Flat, p2Flat, ref t, ref saveDist);
                         // Samples are kept only within 20% of the segment length past either end,
                         // and within half width plus offset plus border of the centerline.
                         // Everything else keeps its current height.
@@ -2166,8 +2166,8 @@ using System;
 								// Otherwise we need to find the width value at the current point along the normal
 								Vector3 p4 = testPoints[heightIdx] + (n * 1000);
 								Vector3 p5 = testPoints[heightIdx] + (-n * 1000);
-								Vector3 p6 = p1 + (srd * 1000);
-								Vector3 p7 = p1 + (-srd * 1000);
+								Vector3 p6 = p1 + (fwdDir * 1000);
+								Vector3 p7 = p1 + (-fwdDir * 1000);
 								// Finds where the line through the sample, across the road, meets
 								// the centerline. From that foot point the ground is sampled just
 								// outside the blend band.
@@ -2232,8 +2232,8 @@ using System;
                 Plane tmp = new Plane(blendVertices[i + 1], blendVertices[i + 2], blendVertices[i + 3]);
                 Vector3 p1 = (blendVertices[i] + blendVertices[i + 1]) / 2;
                 Vector3 p2 = (blendVertices[i + 2] + blendVertices[i + 3]) / 2;
-                Vector3 srd = (p2 - p1).normalized;
-                Vector3 n = Vector3.Cross(srd, Vector3.up).normalized;
+                Vector3 fwdDir = (p2 - p1).normalized;
+                Vector3 n = Vector3.Cross(fwdDir, Vector3.up).normalized;
 
                 Vector3 savedPos = Vector3.zero;
                 float saveposT = 1f;
@@ -2300,8 +2300,8 @@ using System;
 								// Otherwise we need to find the width value at the current point along the normal
 								Vector3 p4 = testPoints[heightIdx] + (n * 1000);
 								Vector3 p5 = testPoints[heightIdx] + (-n * 1000);
-								Vector3 p6 = p1 + (srd * 1000);
-								Vector3 p7 = p1 + (-srd * 1000);
+								Vector3 p6 = p1 + (fwdDir * 1000);
+								Vector3 p7 = p1 + (-fwdDir * 1000);
 								CiDyUtils.LineIntersection(p6, p7, p4, p5, ref savedPos);
 								savedPos.y = averageCenter.y;
                                 Vector3 posRay2;
